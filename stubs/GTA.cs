@@ -252,7 +252,8 @@ namespace GTA
 				}
 				else if (line.Contains("="))
 				{
-					settings.values[section + "]" + line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
+					int equals = line.IndexOf('=');
+					settings.values[section + "]" + line.Substring(0, equals).Trim()] = line.Substring(equals + 1).Trim();
 				}
 			}
 			return settings;

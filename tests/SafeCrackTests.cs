@@ -72,9 +72,9 @@ public class SafeCrackTests
 		return TurnUntil(Anticlockwise, 3);
 	}
 
-	static Prop[] Near(Vector3 position, string model)
+	static Prop[] Near(Vector3 position, string model, float radius = 2f)
 	{
-		return World.GetNearbyProps(position, 2f).Where(prop => prop.Model.Hash == new Model(model).Hash).ToArray();
+		return World.GetNearbyProps(position, radius).Where(prop => prop.Model.Hash == new Model(model).Hash).ToArray();
 	}
 
 	[Fact]
@@ -111,8 +111,8 @@ public class SafeCrackTests
 		new SafeCrack();
 		Host.RunFrame(NoControl);
 
-		Prop[] bodies = World.GetNearbyProps(new Vector3(), 100000f).Where(prop => prop.Model.Hash == new Model("v_ilev_gangsafe").Hash).ToArray();
-		Prop[] doors = World.GetNearbyProps(new Vector3(), 100000f).Where(prop => prop.Model.Hash == new Model("v_ilev_gangsafedoor").Hash).ToArray();
+		Prop[] bodies = Near(new Vector3(), "v_ilev_gangsafe", 100000f);
+		Prop[] doors = Near(new Vector3(), "v_ilev_gangsafedoor", 100000f);
 		Assert.Equal(14, bodies.Length);
 		Assert.Equal(14, doors.Length);
 		Assert.All(bodies, body => Assert.Single(doors, door => World.GetDistance(door.Position, body.Position + body.UpVector * -0.68f) < 0.01f && door.Heading == body.Heading));
