@@ -87,7 +87,7 @@ public class SafeCrackTests
 			Load(2);
 			Assert.Empty(World.GetNearbyProps(FirstSpot, 5f));
 
-			File.WriteAllText("scripts/SafeCracker.ini", shipped.Replace("StartKey=U", "StartKey=K").Replace("CoolDown=30000", "CoolDown=1000").Replace("MinCash=500", "MinCash=700").Replace("MaxCash=5000", "MaxCash=701"));
+			File.WriteAllText("scripts/SafeCracker.ini", "[settings]\nStartKey=K\nCoolDown=1000\nMinCash=700\nMaxCash=701\n");
 			Load(2);
 			Assert.False(Drew(Release(Keys.U), "Dial"));
 			Assert.True(Drew(Release(Keys.K), "Dial"));
