@@ -578,7 +578,7 @@ public class SafeCrack : Script
 	private void Startup()
 	{
 		//Firstly to clear the existing safes that I need to create, if player is too close or maybe has been created by default on the world
-		for (int i = 0; i < Safe_Locations.Count; i++)
+		for (int i = 0; LoadOptionalSafes && i < Safe_Locations.Count; i++)
 		{
 			//CLEAR THE OBJECTS
 			Prop[] nearbyProps = World.GetNearbyProps(
