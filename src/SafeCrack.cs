@@ -22,7 +22,7 @@ public class SafeCrack : Script
 			Function.Call(Hash.REQUEST_STREAMED_TEXTURE_DICT, "GolfPutting", 0);
 			Function.Call(Hash.REQUEST_STREAMED_TEXTURE_DICT, "MPSafeCracking", false);
 			Function.Call(Hash.REQUEST_ANIM_DICT, "mini@safe_cracking");
-			while (!Function.Call<bool>(Hash.HAS_ANIM_DICT_LOADED, "mini@safe_cracking") && !Function.Call<bool>(Hash.REQUEST_AMBIENT_AUDIO_BANK, "SAFE_CRACK", 0, -1) && !Function.Call<bool>(Hash.REQUEST_AMBIENT_AUDIO_BANK, "DLC_Biker_Cracked_Sounds", 0, -1) && !Function.Call<bool>(Hash.HAS_STREAMED_TEXTURE_DICT_LOADED, "mini@safe_cracking") && !Function.Call<bool>(Hash.HAS_STREAMED_TEXTURE_DICT_LOADED, "GolfPutting")) Script.Wait(0);
+			while (!Function.Call<bool>(Hash.HAS_ANIM_DICT_LOADED, "mini@safe_cracking") || !Function.Call<bool>(Hash.REQUEST_AMBIENT_AUDIO_BANK, "SAFE_CRACK", 0, -1) || !Function.Call<bool>(Hash.REQUEST_AMBIENT_AUDIO_BANK, "DLC_Biker_Cracked_Sounds", 0, -1) || !Function.Call<bool>(Hash.HAS_STREAMED_TEXTURE_DICT_LOADED, "MPSafeCracking") || !Function.Call<bool>(Hash.HAS_STREAMED_TEXTURE_DICT_LOADED, "GolfPutting")) Script.Wait(0);
 			Running = true;
 			DirectionRight = true;
 			Rotation = 0;
