@@ -179,7 +179,10 @@ public class SafeCrack : Script
 					Prop[] nearbyProps = World.GetNearbyProps(Safe_Cracker[0].CashPickup.Position, 2.0f);
 					for (int i = 0; i < nearbyProps.Count(); ++i)
 					{
-						nearbyProps[i].Rotation = new Vector3(nearbyProps[i].Rotation.X, nearbyProps[i].Rotation.Y, nearbyProps[i].Rotation.Z - 90.0f);
+						if (nearbyProps[i].Model.Hash == Function.Call<int>(Hash.GET_HASH_KEY, "v_ilev_gangsafedoor") || nearbyProps[i].Model.Hash == -1346995970)
+						{
+							nearbyProps[i].Rotation = new Vector3(nearbyProps[i].Rotation.X, nearbyProps[i].Rotation.Y, nearbyProps[i].Rotation.Z - 90.0f);
+						}
 					}
 					(Safe_Cracker[0]).CashPickup.Delete();
 				}
