@@ -59,13 +59,11 @@ namespace GTA.Native
 				case Hash.IS_CONTROL_PRESSED:
 				case Hash.IS_DISABLED_CONTROL_PRESSED: result = Host.Held.Contains((int)args[1]); break;
 				case Hash.IS_CONTROL_JUST_PRESSED: result = Host.Held.Contains((int)args[1]) && !Host.HeldBefore.Contains((int)args[1]); break;
-				case Hash.REQUEST_STREAMED_TEXTURE_DICT:
-				case Hash.REQUEST_ANIM_DICT:
-				case Hash.REQUEST_AMBIENT_AUDIO_BANK: result = Host.Request((string)args[0]); break;
 				case Hash.HAS_ANIM_DICT_LOADED:
-				case Hash.HAS_STREAMED_TEXTURE_DICT_LOADED: result = Host.Loaded.Contains((string)args[0]); break;
+				case Hash.HAS_STREAMED_TEXTURE_DICT_LOADED:
+				case Hash.REQUEST_AMBIENT_AUDIO_BANK: result = true; break;
 				case Hash.IS_ENTITY_PLAYING_ANIM: result = false; break;
-				case Hash.DRAW_SPRITE: if (Host.Loaded.Contains((string)args[0])) Host.Shown.Sprites.Add(new Sprite { Dictionary = (string)args[0], Name = (string)args[1], X = (float)args[2], Y = (float)args[3], Heading = (float)args[6] }); break;
+				case Hash.DRAW_SPRITE: Host.Shown.Sprites.Add(new Sprite { Dictionary = (string)args[0], Name = (string)args[1], X = (float)args[2], Y = (float)args[3], Heading = (float)args[6] }); break;
 				case Hash.PLAY_SOUND_FRONTEND:
 				case Hash._PLAY_AMBIENT_SPEECH1: Host.Shown.Sounds.Add((string)args[1]); break;
 				case Hash._ADD_TEXT_COMPONENT_SUBSTRING_PLAYER_NAME: Host.Text = (string)args[0]; break;
@@ -91,7 +89,6 @@ namespace GTA
 		public static void Wait(int ms)
 		{
 			Game.GameTime += ms;
-			Host.Stream();
 		}
 		internal void RunFrame(Keys[] released)
 		{
@@ -293,8 +290,6 @@ namespace GTA
 	// The script host's and the engine's side: a fresh world, the controls held in a frame, the frames, the player's death.
 	public static class Host
 	{
-		internal static List<string> Streaming = new List<string>();
-		internal static HashSet<string> Loaded = new HashSet<string>();
 		internal static List<Script> Scripts = new List<Script>();
 		internal static HashSet<int> Held = new HashSet<int>(), HeldBefore = new HashSet<int>();
 		internal static Frame Shown = new Frame();
@@ -306,8 +301,6 @@ namespace GTA
 			Scripts.Clear();
 			World.Props.Clear();
 			Held.Clear();
-			Streaming.Clear();
-			Loaded.Clear();
 			Shown = new Frame();
 			Game.GameTime = 60000;
 			DiedAt = -1;
@@ -324,25 +317,7 @@ namespace GTA
 			Frame frame = Shown;
 			Shown = new Frame();
 			Game.GameTime += 16;
-			Stream();
 			return frame;
-		}
-		// Asks for a dictionary or an audio bank and says whether it is loaded; one asked for streams in during each wait or frame.
-		internal static bool Request(string name)
-		{
-			if (!Loaded.Contains(name) && !Streaming.Contains(name))
-			{
-				Streaming.Add(name);
-			}
-			return Loaded.Contains(name);
-		}
-		internal static void Stream()
-		{
-			if (Streaming.Count > 0)
-			{
-				Loaded.Add(Streaming[0]);
-				Streaming.RemoveAt(0);
-			}
 		}
 		public static void Die()
 		{

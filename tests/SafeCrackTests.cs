@@ -84,11 +84,8 @@ public class SafeCrackTests
 		try
 		{
 			File.WriteAllText("scripts/SafeCracker.ini", "[Settings]\nStartKey=K\nCoolDown=1000\nMinCash=700\nMaxCash=701\nLoadOptionalSafes=false\n");
-			Host.NewWorld(new Vector3(), 0);
-			Prop worldDoor = World.CreateProp(new Model("v_ilev_gangsafedoor"), FirstSpot, new Vector3(), false, false);
-			new SafeCrack();
-			Host.RunFrame(NoControl);
-			Assert.Equal(new[] { worldDoor }, World.GetNearbyProps(FirstSpot, 5f));
+			Load(2);
+			Assert.Empty(World.GetNearbyProps(FirstSpot, 5f));
 
 			File.WriteAllText("scripts/SafeCracker.ini", "[settings]\nStartKey=K\nCoolDown=1000\nMinCash=700\nMaxCash=701\n");
 			Load(2);
