@@ -195,19 +195,19 @@ public class SafeCrack : Script
 		if (Safe_Cracker.Count > 0)
 		{
 			//THE STARTUP
-			float Yscale = 0.3f;
-			float ScriptedScaleform_ScaleX = Yscale;
-			float ScriptedScaleform_ScaleY = 0.5f;
-			float ScriptedScaleform_Y = 0.5f;
-			ScriptedScaleform_ScaleX *= Function.Call<float>((Hash)0xF1307EF624A80D87, true);
+			float Sprite_Width = 0.3f;
+			float Sprite_Height = Sprite_Width;
+			float Dial_X = 0.5f;
+			float Dial_Y = 0.5f;
+			Sprite_Height *= Function.Call<float>((Hash)0xF1307EF624A80D87, true);
 			//all locks open once the safe is finished
 			if (!Safe_Cracker[0].Running)
 			{
 				if ((Safe_Cracker[0].Pin_one) && (Safe_Cracker[0].Pin_two) && (Safe_Cracker[0].Pin_three))
 				{
-					Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.4f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
-					Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.5f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
-					Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.6f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
+					Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.4f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
+					Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.5f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
+					Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.6f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
 				}
 			}
 			//The Safe is running, do the following
@@ -261,32 +261,32 @@ public class SafeCrack : Script
 				//First Pin
 				if (!Safe_Cracker[0].Pin_one)
 				{
-					Function.Call(Hash.DRAW_SPRITE, "GolfPutting", "PuttingMarker", 0.48f, 0.3f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.1f, 90f, 0, 255, 0, 255);
+					Function.Call(Hash.DRAW_SPRITE, "GolfPutting", "PuttingMarker", 0.48f, 0.3f, Sprite_Width * 0.2f, Sprite_Height * 0.1f, 90f, 0, 255, 0, 255);
 					//Check if safe it is on the pin anticlockwise
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_One - 5).ToString("F2") && Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4995f, 0.5005f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4995f, 0.5005f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4995f, 0.5005f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4995f, 0.5005f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_One - 4).ToString("F2") && Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.499f, 0.501f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.499f, 0.501f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.499f, 0.501f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.499f, 0.501f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_One - 3).ToString("F2") && Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4985f, 0.5015f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4985f, 0.5015f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4985f, 0.5015f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4985f, 0.5015f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_One - 2).ToString("F2") && Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.498f, 0.502f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.498f, 0.502f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.498f, 0.502f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.498f, 0.502f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_One - 1).ToString("F2") && Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4975f, 0.5025f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4975f, 0.5025f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4975f, 0.5025f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4975f, 0.5025f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_One).ToString("F2"))
 					{
@@ -307,32 +307,32 @@ public class SafeCrack : Script
 				//Second Pin
 				if (Safe_Cracker[0].Pin_one && !Safe_Cracker[0].Pin_two)
 				{
-					Function.Call(Hash.DRAW_SPRITE, "GolfPutting", "PuttingMarker", 0.52f, 0.3f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.1f, 270f, 0, 255, 0, 255);
+					Function.Call(Hash.DRAW_SPRITE, "GolfPutting", "PuttingMarker", 0.52f, 0.3f, Sprite_Width * 0.2f, Sprite_Height * 0.1f, 270f, 0, 255, 0, 255);
 					//Check if safe it is on the pin clockwise
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_Two + 5).ToString("F2") && !Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4995f, 0.5005f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4995f, 0.5005f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4995f, 0.5005f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4995f, 0.5005f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_Two + 4).ToString("F2") && !Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.499f, 0.501f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.499f, 0.501f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.499f, 0.501f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.499f, 0.501f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_Two + 3).ToString("F2") && !Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4985f, 0.5015f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4985f, 0.5015f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4985f, 0.5015f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4985f, 0.5015f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_Two + 2).ToString("F2") && !Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.498f, 0.502f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.498f, 0.502f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.498f, 0.502f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.498f, 0.502f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_Two + 1).ToString("F2") && !Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4975f, 0.5025f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4975f, 0.5025f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4975f, 0.5025f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4975f, 0.5025f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_Two).ToString("F2"))
 					{
@@ -353,32 +353,32 @@ public class SafeCrack : Script
 				//Third Pin
 				if (Safe_Cracker[0].Pin_one && Safe_Cracker[0].Pin_two && !Safe_Cracker[0].Pin_three)
 				{
-					Function.Call(Hash.DRAW_SPRITE, "GolfPutting", "PuttingMarker", 0.48f, 0.3f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.1f, 90f, 0, 255, 0, 255);
+					Function.Call(Hash.DRAW_SPRITE, "GolfPutting", "PuttingMarker", 0.48f, 0.3f, Sprite_Width * 0.2f, Sprite_Height * 0.1f, 90f, 0, 255, 0, 255);
 					//Check if safe it is on the pin anticlockwise
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_Three - 5).ToString("F2") && Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4995f, 0.5005f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4995f, 0.5005f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4995f, 0.5005f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4995f, 0.5005f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_Three - 4).ToString("F2") && Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.499f, 0.501f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.499f, 0.501f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.499f, 0.501f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.499f, 0.501f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_Three - 3).ToString("F2") && Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4985f, 0.5015f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4985f, 0.5015f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4985f, 0.5015f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4985f, 0.5015f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_Three - 2).ToString("F2") && Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.498f, 0.502f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.498f, 0.502f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.498f, 0.502f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.498f, 0.502f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_Three - 1).ToString("F2") && Safe_Cracker[0].DirectionRight)
 					{
-						ScriptedScaleform_ScaleY = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4975f, 0.5025f);
-						ScriptedScaleform_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4975f, 0.5025f);
+						Dial_X = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4975f, 0.5025f);
+						Dial_Y = Function.Call<float>(Hash.GET_RANDOM_FLOAT_IN_RANGE, 0.4975f, 0.5025f);
 					}
 					if ((Safe_Cracker[0].Rotation / 3.6).ToString("F2") == (Safe_Cracker[0].Number_Three).ToString("F2"))
 					{
@@ -433,33 +433,33 @@ public class SafeCrack : Script
 				//Draw the dial and the locks
 				if (Safe_Cracker[0].Running)
 				{
-					Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "Dial_BG", ScriptedScaleform_ScaleY, ScriptedScaleform_Y, Yscale, ScriptedScaleform_ScaleX, 0f, 255, 255, 255, 255);
+					Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "Dial_BG", Dial_X, Dial_Y, Sprite_Width, Sprite_Height, 0f, 255, 255, 255, 255);
 					Function.Call(Hash.SET_SCRIPT_GFX_DRAW_ORDER, 4);
-					Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "Dial", ScriptedScaleform_ScaleY, ScriptedScaleform_Y, Yscale * 0.5f, ScriptedScaleform_ScaleX * 0.5f, (float)-(Safe_Cracker[0].Rotation), 255, 255, 255, 255);
+					Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "Dial", Dial_X, Dial_Y, Sprite_Width * 0.5f, Sprite_Height * 0.5f, (float)-(Safe_Cracker[0].Rotation), 255, 255, 255, 255);
 
 					if (!Safe_Cracker[0].Pin_one && !Safe_Cracker[0].Pin_two && !Safe_Cracker[0].Pin_three)
 					{
-						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_closed", 0.4f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
-						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_closed", 0.5f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
-						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_closed", 0.6f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
+						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_closed", 0.4f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
+						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_closed", 0.5f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
+						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_closed", 0.6f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
 					}
 					if (Safe_Cracker[0].Pin_one && !Safe_Cracker[0].Pin_two && !Safe_Cracker[0].Pin_three)
 					{
-						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.4f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
-						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_closed", 0.5f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
-						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_closed", 0.6f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
+						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.4f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
+						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_closed", 0.5f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
+						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_closed", 0.6f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
 					}
 					if (Safe_Cracker[0].Pin_one && Safe_Cracker[0].Pin_two && !Safe_Cracker[0].Pin_three)
 					{
-						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.4f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
-						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.5f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
-						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_closed", 0.6f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
+						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.4f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
+						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.5f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
+						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_closed", 0.6f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
 					}
 					if (Safe_Cracker[0].Pin_one && Safe_Cracker[0].Pin_two && Safe_Cracker[0].Pin_three)
 					{
-						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.4f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
-						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.5f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
-						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.6f, 0.8f, Yscale * 0.2f, ScriptedScaleform_ScaleX * 0.2f, 0f, 255, 255, 255, 255);
+						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.4f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
+						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.5f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
+						Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "lock_open", 0.6f, 0.8f, Sprite_Width * 0.2f, Sprite_Height * 0.2f, 0f, 255, 255, 255, 255);
 					}
 				}
 				//rotate the dial with controls
