@@ -435,7 +435,7 @@ public class SafeCrack : Script
 				{
 					Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "Dial_BG", Dial_X, Dial_Y, Sprite_Width, Sprite_Height, 0f, 255, 255, 255, 255);
 					Function.Call(Hash.SET_SCRIPT_GFX_DRAW_ORDER, 4);
-					Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "Dial", Dial_X, Dial_Y, Sprite_Width * 0.5f, Sprite_Height * 0.5f, (float)-(Safe_Cracker[0].Rotation), 255, 255, 255, 255);
+					Function.Call(Hash.DRAW_SPRITE, "MPSafeCracking", "Dial", Dial_X, Dial_Y, Sprite_Width * 0.5f, Sprite_Height * 0.5f, -Safe_Cracker[0].Rotation, 255, 255, 255, 255);
 
 					if (!Safe_Cracker[0].Pin_one && !Safe_Cracker[0].Pin_two && !Safe_Cracker[0].Pin_three)
 					{
@@ -568,8 +568,7 @@ public class SafeCrack : Script
 							if (nearbyProps[i].Model.Hash == Function.Call<int>(Hash.GET_HASH_KEY, "v_ilev_gangsafedoor") || nearbyProps[i].Model.Hash == -1346995970)
 							{
 								//START A SAFECRACKER USING THE CLASS
-								SafeCracker SC = new SafeCracker();
-								Safe_Cracker.Add(SC);
+								Safe_Cracker.Add(new SafeCracker());
 							}
 						}
 					}
